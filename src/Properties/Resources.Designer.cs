@@ -115,6 +115,22 @@ namespace Seagull.Librarian.Core.Properties
 			get { return ResourceManager.GetString("ErrorVaultNotEmpty", resourceCulture); }
 		}
 
+		/// <summary>
+		///   Looks up a localized string similar to The current user is not permitted to do this.
+		/// </summary>
+		internal static string ErrorPermissionDenied
+		{
+			get { return ResourceManager.GetString("ErrorPermissionDenied", resourceCulture); }
+		}
+
+		/// <summary>
+		///   Looks up a localized string similar to Unpublished
+		/// </summary>
+		internal static string StateUnpublished
+		{
+			get { return ResourceManager.GetString("StateUnpublished", resourceCulture); }
+		}
+
 		internal static Icon check
 		{
 			get { return (Icon)ResourceManager.GetObject("check", resourceCulture); }
