@@ -31,6 +31,8 @@ namespace Seagull.Librarian.Core
 		void Connect();
 		string GetConnectionString();
 		void SetCulture(System.Globalization.CultureInfo culture);
+		bool IsSdk { set; }
+		void ValidateRunPermission();
 	}
 
 	/// <summary>

@@ -98,10 +98,14 @@ namespace Seagull.Librarian.Core
 		{
 			RepositoryNode folder = RepositoryNode.GetFileLocation(_cn, file.Parent, true);
 			RepositoryNode node = folder.GetChild(file.Name, false);
+			if (node != null)
+			{
+				CheckLock(node, transactionProperties);
+			}
+
 			object preview;
-			transactionProperties.TryGetValue(VaultItem.Property.Preview, out preview);
 			int? previewID = null;
-			if (preview != null)
+			if (transactionProperties.TryGetValue(VaultItem.Property.Preview, out preview) && preview != null)
 			{
 				ItemPreviewEntity entity = ItemPreviewEntity.Create(_cn);
 				entity.Data = (byte[])preview;
@@ -114,7 +118,6 @@ namespace Seagull.Librarian.Core
 			}
 			else
 			{
-				CheckLock(node, transactionProperties);
 				RepositoryItem item = RepositoryItem.GetItem(node, false);
 				AddRevision(item, TransactionType.CheckIn, transactionProperties.FileData, previewID, UnpublishedStateID, transactionProperties);
 				item.Entity.IsInDraft = false;

@@ -5,7 +5,6 @@ namespace Seagull.Librarian.Core
 	/// <summary>
 	/// An error of the vault itself, with a code where the caller may act on it.
 	/// </summary>
-	[Serializable]
 	public class VaultException : Exception
 	{
 		public enum Code
