@@ -158,8 +158,8 @@ namespace Seagull.Librarian.Core
 		/// </summary>
 		public static VaultItem Lock(VString file, bool lockItem, int? revisionNumber, VaultItem transactionProperties, IEnumerable<VaultItem.Property> requested)
 		{
-			RepositoryNode node = RepositoryNode.GetFileLocation(_cn, file, true);
 			RepositoryItem item = GetFileItem(file);
+			RepositoryNode node = item.Location;
 			if (lockItem)
 			{
 				CheckLock(node, transactionProperties);
@@ -223,9 +223,9 @@ namespace Seagull.Librarian.Core
 		/// </summary>
 		public static VaultItem Copy(VString source, VString folder, VaultItem transactionProperties, IEnumerable<VaultItem.Property> requested)
 		{
-			RepositoryNode node = RepositoryNode.GetFileLocation(_cn, source, true);
-			RepositoryRevision head = GetFileItem(source).HeadRevision;
-			RepositoryNode copy = AddFile(RepositoryNode.GetFileLocation(_cn, folder, true), node.Entity.Name, head.Bytes, head.Entity.PreviewID, transactionProperties);
+			RepositoryItem item = GetFileItem(source);
+			RepositoryRevision head = item.HeadRevision;
+			RepositoryNode copy = AddFile(RepositoryNode.GetFileLocation(_cn, folder, true), item.Location.Entity.Name, head.Bytes, head.Entity.PreviewID, transactionProperties);
 			return VaultItemBuilder.Build(copy, requested);
 		}
 
