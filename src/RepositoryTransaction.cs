@@ -415,7 +415,8 @@ namespace Seagull.Librarian.Core
 				action.ResourceID = _actionResourceIDs[type];
 				CultureInfo ci = new CultureInfo("en-US");
 				action.Description = Resources.ResourceManager.GetString(action.ResourceID, ci);
-				action.Save();
+				if (action.Save() == int.MinValue)
+					throw new VaultException(Resources.ErrorActionNotSaved);
 			}
 
 			return action;

@@ -22,16 +22,18 @@ namespace Seagull.Librarian.Core
 		public static RepositoryUser GetCurrentUser(VaultConnection cn)
 		{
 			// get the current windows user and let it throw if this can't be done
-			WindowsIdentity identity = WindowsIdentity.GetCurrent();
-			WindowsPrincipal principal = new WindowsPrincipal(identity);
+			using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
+			{
+				WindowsPrincipal principal = new WindowsPrincipal(identity);
 
-			RepositoryUser user = GetUser(cn, identity.Name, 
-											Utility.GetUserName(), 
-											Utility.GetUserPrincipalName(), 
-											Utility.GetDisplayName());
+				RepositoryUser user = GetUser(cn, identity.Name, 
+												Utility.GetUserName(), 
+												Utility.GetUserPrincipalName(), 
+												Utility.GetDisplayName());
 
-			user._isAdmin = principal.IsInRole(WindowsBuiltInRole.Administrator);
-			return user;
+				user._isAdmin = principal.IsInRole(WindowsBuiltInRole.Administrator);
+				return user;
+			}
 		}
 
 		/// <summary>
@@ -56,7 +58,7 @@ namespace Seagull.Librarian.Core
 			ru.Entity.UserName = userName;
 			ru.Entity.UserPrincipalName = userPrincipalName;
 			ru.Entity.DisplayName = displayName;
-			if (ru.Entity.Find("DomainUserName", "UserName", "UserPrincipalName", "DisplayName") == int.MinValue &&
+			if (ru.Entity.Find("DomainUserName") == int.MinValue &&
 					ru.Entity.Save() == int.MinValue)
 			{
 				throw new VaultException(

@@ -15,7 +15,7 @@ namespace Seagull.Librarian.Core
 		/// <summary>
 		/// A copy made under a read lock; the reader lock is released without a finally block.
 		/// </summary>
-		protected T GetValueWithLock<T>(T var)
+		protected T GetValueWithLock<T>(ref T var)
 		{
 			m_lock.AcquireReaderLock(Timeout.Infinite);
 			T result = var;

@@ -57,7 +57,7 @@ namespace Seagull.Librarian.Core.Tests
 
 			public int Value
 			{
-				get { return GetValueWithLock(_value); }
+				get { return GetValueWithLock(ref _value); }
 				set { SetValueWithLock(ref _value, value); }
 			}
 		}

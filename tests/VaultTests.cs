@@ -121,6 +121,7 @@ namespace Seagull.Librarian.Core.Tests
 			vault.Lock("vault:/docs/a.txt", null, other, null);
 			Assert.Equal(@"DOMAIN\other", vault.Get("vault:/docs/a.txt", VaultItem.Property.LockedByUser)[VaultItem.Property.LockedByUser]);
 			Assert.Throws<VaultException>(() => vault.Put("vault:/docs/a.txt", TestDatabase.Content("four")));
+			other[VaultItem.Property.UserDisplayName] = "Other, renamed";
 			vault.Put("vault:/docs/a.txt", other);
 			Assert.Equal(false, vault.Get("vault:/docs/a.txt", VaultItem.Property.Locked)[VaultItem.Property.Locked]);
 		}

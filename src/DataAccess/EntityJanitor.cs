@@ -148,22 +148,28 @@ namespace Seagull.Librarian.Core.DataAccess
 		public static void Purge(VaultConnection cn)
 		{
 			_purging = true; 
-			for (int i = TypesByDependency.Length - 1; i >= 0; i--)
+			try
 			{
-				Type entityType = TypesByDependency[i];
-
-				VaultEntity entity = Activator.CreateInstance(entityType) as VaultEntity;
-				entity.Connection = cn;
-				List<VaultEntity> list = cn.FindAll(entity);
-
-				for (int k = list.Count - 1; k >= 0; k--)
+				for (int i = TypesByDependency.Length - 1; i >= 0; i--)
 				{
-					VaultEntity e = list[k];
-					// cast to eliminate ambiguous call to keep this from recursing
-					((VaultEntity)e).Delete(e.PrimaryKey.Name);
+					Type entityType = TypesByDependency[i];
+
+					VaultEntity entity = Activator.CreateInstance(entityType) as VaultEntity;
+					entity.Connection = cn;
+					List<VaultEntity> list = cn.FindAll(entity);
+
+					for (int k = list.Count - 1; k >= 0; k--)
+					{
+						VaultEntity e = list[k];
+						// cast to eliminate ambiguous call to keep this from recursing
+						((VaultEntity)e).Delete(e.PrimaryKey.Name);
+					}
 				}
 			}
-			_purging = false;
+			finally
+			{
+				_purging = false;
+			}
 		}
 
 		/// <summary>

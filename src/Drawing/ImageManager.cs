@@ -94,14 +94,17 @@ namespace Seagull.Librarian.Core.Drawing
 		public static Image GetMenuImage(int iconIndex)
 		{
 			// Menu bitmaps are created on first request and cached; the slot was reserved as null
-			// when the icon was added.
-			if (instance._menuImages[iconIndex] == null)
+			// when the icon was added. The lock is the one GetIconIndex takes while it adds icons.
+			lock (instance._icons)
 			{
-				Icon icon = ImageManager.GetSmallIcon(iconIndex);
-				instance._menuImages[iconIndex] = icon.ToBitmap();
-			}
+				if (instance._menuImages[iconIndex] == null)
+				{
+					Icon icon = ImageManager.GetSmallIcon(iconIndex);
+					instance._menuImages[iconIndex] = icon.ToBitmap();
+				}
 
-			return instance._menuImages[iconIndex];
+				return instance._menuImages[iconIndex];
+			}
 		}
 
 		#endregion Singleton Pattern

@@ -44,6 +44,14 @@ namespace Seagull.Librarian.Core.Properties
 		}
 
 		/// <summary>
+		///   Looks up a localized string similar to The action could not be saved.
+		/// </summary>
+		internal static string ErrorActionNotSaved
+		{
+			get { return ResourceManager.GetString("ErrorActionNotSaved", resourceCulture); }
+		}
+
+		/// <summary>
 		///   Looks up a localized string similar to The client could not be saved.
 		/// </summary>
 		internal static string ErrorClientNotSaved
