@@ -161,8 +161,7 @@ namespace Seagull.Librarian.Core.DataAccess
 					for (int k = list.Count - 1; k >= 0; k--)
 					{
 						VaultEntity e = list[k];
-						// cast to eliminate ambiguous call to keep this from recursing
-						((VaultEntity)e).Delete(e.PrimaryKey.Name);
+						e.Delete(e.PrimaryKey.Name);
 					}
 				}
 			}
@@ -250,7 +249,7 @@ namespace Seagull.Librarian.Core.DataAccess
 
 		private static void SortDependencies(Type entityType, List<Type> unsorted, List<Type> sorted)
 		{
-			VaultEntityInfo entityInfo = (VaultEntityInfo)VaultEntity.InfoByEntity[entityType];
+			VaultEntityInfo entityInfo = VaultEntity.InfoByEntity[entityType];
 			foreach (PropertyInfo field in entityInfo.ForeignKeys.Keys)
 			{
 				if (field.PropertyType == typeof(int))
