@@ -222,9 +222,7 @@ namespace Seagull.Librarian.Core
 
 		public static RepositoryTransaction GetTransaction(RepositoryItem item, int transactionNumber)
 		{
-			RepositoryTransaction trans = null;
-
-			trans = new RepositoryTransaction(item.Entity.Connection);
+			RepositoryTransaction trans = new RepositoryTransaction(item.Entity.Connection);
 			if (!trans.Find(item, transactionNumber))
 				return null;
 
@@ -317,8 +315,8 @@ namespace Seagull.Librarian.Core
 			// All transactions are deleted before the revisions, one row at a time by primary key.
 			for (int i = all.Count - 1; i >= 0; i--)
 			{
-				ItemTransactionEntity rev = all[i];
-				rev.Delete(ItemTransactionEntity.Field.TransactionID);
+				ItemTransactionEntity tran = all[i];
+				tran.Delete(ItemTransactionEntity.Field.TransactionID);
 			}
 
 			ItemRevisionEntity el = ItemRevisionEntity.Create(item.Entity.Connection);
