@@ -58,7 +58,7 @@ namespace Seagull.Librarian.Core
 			ru.Entity.UserName = userName;
 			ru.Entity.UserPrincipalName = userPrincipalName;
 			ru.Entity.DisplayName = displayName;
-			if (ru.Entity.Find("DomainUserName") == int.MinValue &&
+			if (ru.Entity.Find(UserEntity.Field.DomainUserName) == int.MinValue &&
 					ru.Entity.Save() == int.MinValue)
 			{
 				throw new VaultException(

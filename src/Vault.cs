@@ -113,7 +113,7 @@ namespace Seagull.Librarian.Core
 				VaultItem.Property[] properties = new VaultItem.Property[]
 				{
 					VaultItem.Property.Path, 
-					default(VaultItem.Property),
+					VaultItem.Property.Name,
 					VaultItem.Property.Bytes,
 					VaultItem.Property.Size
 				};
